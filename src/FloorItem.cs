@@ -587,8 +587,9 @@ namespace LantaRex
                     return IdLibrary.TriResult.FAIL;
                 }
 
-                logger.Info("UpdateRecordByLowerId:3: Calling mOffices.UpdateRecordByLowerId(OfficeList, aConnection, aTrans)");
-                trires = mOffices.UpdateRecordByLowerId("OfficeList", aConnection, aTrans);
+                logger.Info("UpdateRecordByLowerId:3: Calling mOffices.UpdateRecordByLowerId(OfficeList, aConnection, aTrans, aDbName, aUserID, aPassword)");
+                trires = mOffices.UpdateRecordByLowerId("OfficeList",
+                    aConnection, aTrans, aDbName, aUserID, aPassword);
                 if (trires == IdLibrary.TriResult.FAIL)
                 {
                     logger.Error("UpdateRecordByLowerId: " + mOffices + ".UpdateRecord() failed");

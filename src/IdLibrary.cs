@@ -126,6 +126,16 @@ namespace LantaRex
                                          SqlTransaction aTrans, string aDbName, 
                                          string aUserID, string aPassword)
     {
+        return(RunSqlNonQuery(aCommand, aConnection, aTrans, aDbName, aUserID, aPassword, null));
+    } // RunSqlNonQuery
+
+    // --------------------------------------------------------------------------------
+    // Execute sql non-query command whose values come as parameters (@Name in aCommand).
+    public static TriResult RunSqlNonQuery(string aCommand, SqlConnection aConnection, 
+                                         SqlTransaction aTrans, string aDbName, 
+                                         string aUserID, string aPassword,
+                                         SqlParameter[] aParameters)
+    {
         SqlConnection rc_conn = null;
 
         try
@@ -153,6 +163,9 @@ namespace LantaRex
             {
                 cmd = new SqlCommand(aCommand, rc_conn);
             }
+
+            if (aParameters != null)
+                cmd.Parameters.AddRange(aParameters);
 
             int nmb_recs = cmd.ExecuteNonQuery();
 
