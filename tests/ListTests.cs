@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using NLog;
 using Xunit;
 using static LantaRex.Tests.Records;
@@ -25,7 +26,9 @@ namespace LantaRex.Tests
             Assert.Equal(list.LowerIDValue, Get(stored, "UpperIDValue"));
             Assert.Equal(childUpperId, Get(child, "UpperIDValue"));
             Assert.Contains(Get(child, "LowerIDValue"), Text(list));
-            Assert.Contains(list.LowerIDValue, (string)list.LogitLToString(LogLevel.Info, "", "short:"));
+            // The short form names the list's LowerID on its own line and as the child's UpperID.
+            string shortForm = list.LogitLToString(LogLevel.Info, "", "short:");
+            Assert.Equal(2, Regex.Matches(shortForm, (string)list.LowerIDValue).Count);
         }
 
         [Theory, InlineData("ComputerList"), InlineData("PhoneList")]
