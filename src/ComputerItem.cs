@@ -419,7 +419,7 @@ namespace LantaRex
 
         public static TriResult CreateTable(string aTableName)
         {
-            return (CreateTable(aTableName, null, null, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (CreateTable(aTableName, null, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public static TriResult CreateTable(string aTableName, SqlConnection aConnection)
@@ -429,7 +429,7 @@ namespace LantaRex
                 logger.Error("CreateTable: Null connection not allowed");
                 return (TriResult.FAIL);
             }
-            return (CreateTable(aTableName, aConnection, null, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (CreateTable(aTableName, aConnection, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public static TriResult CreateTable(string aTableName, SqlConnection aConnection, SqlTransaction aTrans)
@@ -445,7 +445,7 @@ namespace LantaRex
                 logger.Error("CreateTable: Null transaction not allowed");
                 return (TriResult.FAIL);
             }
-            return (CreateTable(aTableName, aConnection, aTrans, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (CreateTable(aTableName, aConnection, aTrans, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public static TriResult CreateTable(string aTableName, string aDbName, string aUserID, string aPassword)
@@ -488,7 +488,7 @@ namespace LantaRex
 
         public static TriResult DropTable(string aTableName)
         {
-            return (DropTable(aTableName, null, null, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (DropTable(aTableName, null, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public static TriResult DropTable(string aTableName, SqlConnection aConnection)
@@ -498,7 +498,7 @@ namespace LantaRex
                 logger.Error("CreateTable: Null connection not allowed");
                 return (TriResult.FAIL);
             }
-            return (DropTable(aTableName, aConnection, null, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (DropTable(aTableName, aConnection, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public static TriResult DropTable(string aTableName, SqlConnection aConnection, SqlTransaction aTrans)
@@ -514,7 +514,7 @@ namespace LantaRex
                 logger.Error("DropTable: Null transaction not allowed");
                 return (TriResult.FAIL);
             }
-            return (DropTable(aTableName, aConnection, aTrans, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (DropTable(aTableName, aConnection, aTrans, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public static TriResult DropTable(string aTableName, string aDbName, string aUserID, string aPassword)
@@ -548,7 +548,7 @@ namespace LantaRex
         
         public TriResult InsertRecord(string aTableName)
         {
-            return (InsertRecord(aTableName, null, null, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (InsertRecord(aTableName, null, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public TriResult InsertRecord(string aTableName, SqlConnection aConnection)
@@ -558,7 +558,7 @@ namespace LantaRex
                 logger.Error("InsertRecord: Null connection not allowed");
                 return (TriResult.FAIL);
             }
-            return (InsertRecord(aTableName, aConnection, null, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (InsertRecord(aTableName, aConnection, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public TriResult InsertRecord(string aTableName, SqlConnection aConnection, SqlTransaction aTrans)
@@ -574,7 +574,7 @@ namespace LantaRex
                 logger.Error("InsertRecord: Null transaction not allowed");
                 return (TriResult.FAIL);
             }
-            return (InsertRecord(aTableName, aConnection, aTrans, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (InsertRecord(aTableName, aConnection, aTrans, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public TriResult InsertRecord(string aTableName, string aDbName, string aUserID, string aPassword)
@@ -625,7 +625,7 @@ namespace LantaRex
         
         public TriResult UpdateRecordByLowerId(string aTableName)
         {
-            return (UpdateRecordByLowerId(aTableName, null, null, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (UpdateRecordByLowerId(aTableName, null, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public TriResult UpdateRecordByLowerId(string aTableName, SqlConnection aConnection)
@@ -635,7 +635,7 @@ namespace LantaRex
                 logger.Error("UpdateRecordByLowerId: Null connection not allowed");
                 return (TriResult.FAIL);
             }
-            return (UpdateRecordByLowerId(aTableName, aConnection, null, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (UpdateRecordByLowerId(aTableName, aConnection, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public TriResult UpdateRecordByLowerId(string aTableName, SqlConnection aConnection, SqlTransaction aTrans)
@@ -651,7 +651,7 @@ namespace LantaRex
                 logger.Error("UpdateRecordByLowerId: Null transaction not allowed");
                 return (TriResult.FAIL);
             }
-            return (UpdateRecordByLowerId(aTableName, aConnection, aTrans, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD"));
+            return (UpdateRecordByLowerId(aTableName, aConnection, aTrans, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD));
         }
 
         public TriResult UpdateRecordByLowerId(string aTableName, string aDbName, string aUserID, string aPassword)
@@ -705,7 +705,7 @@ namespace LantaRex
         
         public TriResult DeleteRecordByWhere(string aTableName, string aWhereClause)
         {
-            return (DeleteRecordByWhere(aTableName, null, null, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD", aWhereClause));
+            return (DeleteRecordByWhere(aTableName, null, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause));
         }
 
         public TriResult DeleteRecordByWhere(string aTableName, SqlConnection aConnection, string aWhereClause)
@@ -715,7 +715,7 @@ namespace LantaRex
                 logger.Error("DeleteRecordByWhere: Null connection not allowed");
                 return (TriResult.FAIL);
             }
-            return (DeleteRecordByWhere(aTableName, aConnection, null, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD", aWhereClause));
+            return (DeleteRecordByWhere(aTableName, aConnection, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause));
         }
 
         public TriResult DeleteRecordByWhere(string aTableName, SqlConnection aConnection, SqlTransaction aTrans, string aWhereClause)
@@ -731,7 +731,7 @@ namespace LantaRex
                 logger.Error("DeleteRecordByWhere: Null transaction not allowed");
                 return (TriResult.FAIL);
             }
-            return (DeleteRecordByWhere(aTableName, aConnection, aTrans, "OfficeDemo", "OfficeDemoUser", "YOUR_DB_PASSWORD", aWhereClause));
+            return (DeleteRecordByWhere(aTableName, aConnection, aTrans, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause));
         }
 
         public TriResult DeleteRecordByWhere(string aTableName, string aDbName, string aUserID, string aPassword, string aWhereClause)

@@ -872,7 +872,7 @@ namespace LantaRex
 		public static IdLibrary.TriResult CreateTable(string aTableName)
 		{
 			// Call the "real" routine with known values
-			return CreateTable(aTableName, null, null, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return CreateTable(aTableName, null, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end CreateTable()
 
 		// Entry point where we have a connection, but need to do transactions,
@@ -890,7 +890,7 @@ namespace LantaRex
 			}
 
 			// Call the "real" routine with known values
-			return CreateTable(aTableName, aConnection, null, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return CreateTable(aTableName, aConnection, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end CreateTable()
 
 		// Entry point where our caller has built a transaction context
@@ -913,7 +913,7 @@ namespace LantaRex
 			}
 
 			// Call the "real" routine with known values
-			return CreateTable(aTableName, aConnection, aTrans, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return CreateTable(aTableName, aConnection, aTrans, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end CreateTable()
 
 		// Entry point where the caller needs to connect to db specified here just once
@@ -979,7 +979,7 @@ namespace LantaRex
 		public static IdLibrary.TriResult DropTable(string aTableName)
 		{
 			// Call the "real" routine with known values
-			return DropTable(aTableName, null, null, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return DropTable(aTableName, null, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end DropTable()
 
 		// Entry point where we have a connection, but need to do transactions,
@@ -994,7 +994,7 @@ namespace LantaRex
 			}
 
 			// Call the "real" routine with known values
-			return DropTable(aTableName, aConnection, null, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return DropTable(aTableName, aConnection, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end DropTable()
 
 		// Entry point where our caller has built a transaction context
@@ -1015,7 +1015,7 @@ namespace LantaRex
 			}
 
 			// Call the "real" routine with known values
-			return DropTable(aTableName, aConnection, aTrans, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return DropTable(aTableName, aConnection, aTrans, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end DropTable()
 
 		// Entry point where the caller needs to connect to db specified here just once
@@ -1069,7 +1069,7 @@ namespace LantaRex
 		// Entry point where the connection is the local pickup data server
 		public IdLibrary.TriResult InsertRecord(string aTableName)
 		{
-			return this.InsertRecord(aTableName, null, null, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return this.InsertRecord(aTableName, null, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end InsertRecord()
 
 		// Entry point where our caller has built a non-transacted connection
@@ -1083,7 +1083,7 @@ namespace LantaRex
 			}
 
 			// Let the "real" routine go at it 
-			return this.InsertRecord(aTableName, aConnection, null, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return this.InsertRecord(aTableName, aConnection, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end InsertRecord()
 
 		// Entry point where the callers build a transacted connection
@@ -1105,7 +1105,7 @@ namespace LantaRex
 
 			// Call the "real" routine paramters, they didn't set the defaults or need to
 			// set up a connection
-			return this.InsertRecord(aTableName, aConnection, aTrans, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return this.InsertRecord(aTableName, aConnection, aTrans, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end InsertRecord()
 
 		// Entry point where caller want to set up a standalone connection to a specific server
@@ -1174,7 +1174,7 @@ namespace LantaRex
 		// Entry point where the connection is the local pickup data server
 		public IdLibrary.TriResult UpdateRecordByLowerId(string aTableName)
 		{
-			return this.UpdateRecordByLowerId( aTableName, null, null, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return this.UpdateRecordByLowerId( aTableName, null, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end UpdateRecordByLowerId()
 
 		// Entry point where our caller has built a non-transacted connection
@@ -1188,7 +1188,7 @@ namespace LantaRex
 			}
 
 			// Let the "real" routine go at it 
-			return this.UpdateRecordByLowerId( aTableName, aConnection, null, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return this.UpdateRecordByLowerId( aTableName, aConnection, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end UpdateRecordByLowerId()
 
 		// Entry point where the callers build a transacted connection
@@ -1210,7 +1210,7 @@ namespace LantaRex
 
 			// Call the "real" routine paramters, they didn't set the defaults or need to
 			// set up a connection
-			return this.UpdateRecordByLowerId(aTableName, aConnection, aTrans, "OfficeDemo", "OfficeDemoUser", "<password>");
+			return this.UpdateRecordByLowerId(aTableName, aConnection, aTrans, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 		} // end UpdateRecordByLowerId()
 
 		// Entry point where caller want to set up a standalone connection to a specific server
@@ -1282,7 +1282,7 @@ namespace LantaRex
 		public IdLibrary.TriResult DeleteRecordByLowerId(string aTableName)
 		{
 			// Call the generic code with a LowerId-based WHERE clause
-			return this.DeleteRecordByWhere(aTableName, null, null, "OfficeDemo", "OfficeDemoUser", "<password>",
+			return this.DeleteRecordByWhere(aTableName, null, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD,
 				"LowerID = '" + EscapeSql(mLowerID) + "'");
 		}  // end DeleteRecordByLowerId()
 
@@ -1297,7 +1297,7 @@ namespace LantaRex
 			}
 
 			// Call the generic code with a LowerId-based WHERE clause
-			return this.DeleteRecordByWhere(aTableName, aConnection, null, "OfficeDemo", "OfficeDemoUser", "<password>",
+			return this.DeleteRecordByWhere(aTableName, aConnection, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD,
 				"LowerID = '" + EscapeSql(mLowerID) + "'");
 		} // end DeleteRecordByLowerId()
 
@@ -1319,7 +1319,7 @@ namespace LantaRex
 			}
 
 			// Call the generic code with a LowerId-based WHERE clause
-			return this.DeleteRecordByWhere(aTableName, aConnection, aTrans, "OfficeDemo", "OfficeDemoUser", "<password>",
+			return this.DeleteRecordByWhere(aTableName, aConnection, aTrans, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD,
 				"LowerID = '" + EscapeSql(mLowerID) + "'");
 		} // end DeleteRecordByLowerId()
 
@@ -1347,7 +1347,7 @@ namespace LantaRex
 		public IdLibrary.TriResult DeleteRecordByWhere(string aTableName, string aWhereClause)
 		{
 			// Call the generic code with the given WHERE clause
-			return this.DeleteRecordByWhere(aTableName, null, null, "OfficeDemo", "OfficeDemoUser", "<password>",
+			return this.DeleteRecordByWhere(aTableName, null, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD,
 				aWhereClause);
 		}  // end DeleteRecordByWhere()
 
@@ -1362,7 +1362,7 @@ namespace LantaRex
 			}
 
 			// Call the generic code with the given WHERE clause
-			return this.DeleteRecordByWhere(aTableName, aConnection, null, "OfficeDemo", "OfficeDemoUser", "<password>",
+			return this.DeleteRecordByWhere(aTableName, aConnection, null, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD,
 				aWhereClause);
 		} // end DeleteRecordByWhere()
 
@@ -1384,7 +1384,7 @@ namespace LantaRex
 			}
 
 			// Call the generic code with the given WHERE clause
-			return this.DeleteRecordByWhere(aTableName, aConnection, aTrans, "OfficeDemo", "OfficeDemoUser", "<password>",
+			return this.DeleteRecordByWhere(aTableName, aConnection, aTrans, IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD,
 				aWhereClause);
 		} // end DeleteRecordByWhere()
 

@@ -302,7 +302,7 @@ namespace LantaRex
         public static IdLibrary.TriResult CreateTable(String aTableName)
         {
             return CreateTable(aTableName, null, null,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public static IdLibrary.TriResult CreateTable(String aTableName, SqlConnection aConnection)
         {
@@ -312,7 +312,7 @@ namespace LantaRex
                 return IdLibrary.TriResult.FAIL;
             }
             return CreateTable(aTableName, aConnection, null,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public static IdLibrary.TriResult CreateTable(String aTableName, SqlConnection aConnection, 
             SqlTransaction aTrans)
@@ -328,7 +328,7 @@ namespace LantaRex
                 return IdLibrary.TriResult.FAIL;
             }
             return CreateTable(aTableName, aConnection, aTrans,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public static IdLibrary.TriResult CreateTable(String aTableName, String aDbName, 
             String aUserID, String aPassword)
@@ -374,7 +374,7 @@ namespace LantaRex
         public static IdLibrary.TriResult DropTable(String aTableName)
         {
             return DropTable(aTableName, null, null,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public static IdLibrary.TriResult DropTable(String aTableName, SqlConnection aConnection)
         {
@@ -384,7 +384,7 @@ namespace LantaRex
                 return IdLibrary.TriResult.FAIL;
             }
             return DropTable(aTableName, aConnection, null,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public static IdLibrary.TriResult DropTable(String aTableName, SqlConnection aConnection, 
             SqlTransaction aTrans)
@@ -400,7 +400,7 @@ namespace LantaRex
                 return IdLibrary.TriResult.FAIL;
             }
             return DropTable(aTableName, aConnection, aTrans,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public static IdLibrary.TriResult DropTable(String aTableName, String aDbName, String aUserID, String aPassword)
         {
@@ -441,7 +441,7 @@ namespace LantaRex
         public IdLibrary.TriResult InsertRecord(String aTableName)
         {
             return InsertRecord(aTableName, null, null,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public IdLibrary.TriResult InsertRecord(String aTableName, SqlConnection aConnection)
         {
@@ -451,7 +451,7 @@ namespace LantaRex
                 return IdLibrary.TriResult.FAIL;
             }
             return InsertRecord(aTableName, aConnection, null,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public IdLibrary.TriResult InsertRecord(String aTableName, SqlConnection aConnection, 
             SqlTransaction aTrans)
@@ -467,7 +467,7 @@ namespace LantaRex
                 return IdLibrary.TriResult.FAIL;
             }
             return InsertRecord(aTableName, aConnection, aTrans,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public IdLibrary.TriResult InsertRecord(String aTableName, 
             String aDbName, String aUserID, String aPassword)
@@ -524,7 +524,7 @@ namespace LantaRex
         public IdLibrary.TriResult UpdateRecordByLowerId(String aTableName)
         {
             return UpdateRecordByLowerId(aTableName, null, null,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public IdLibrary.TriResult UpdateRecordByLowerId(String aTableName, SqlConnection aConnection)
         {
@@ -534,7 +534,7 @@ namespace LantaRex
                 return IdLibrary.TriResult.FAIL;
             }
             return UpdateRecordByLowerId(aTableName, aConnection, null,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public IdLibrary.TriResult UpdateRecordByLowerId(String aTableName, SqlConnection aConnection,
             SqlTransaction aTrans)
@@ -550,7 +550,7 @@ namespace LantaRex
                 return IdLibrary.TriResult.FAIL;
             }
             return UpdateRecordByLowerId(aTableName, aConnection, aTrans,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD");
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
         }
         public IdLibrary.TriResult UpdateRecordByLowerId(String aTableName,
             String aDbName, String aUserID, String aPassword)
@@ -608,7 +608,7 @@ namespace LantaRex
         public IdLibrary.TriResult DeleteRecordByWhere(String aTableName, String aWhereClause)
         {
             return DeleteRecordByWhere(aTableName, null, null,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD", aWhereClause);
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause);
         }
         public IdLibrary.TriResult DeleteRecordByWhere(String aTableName, 
             SqlConnection aConnection, String aWhereClause)
@@ -619,7 +619,7 @@ namespace LantaRex
                 return IdLibrary.TriResult.FAIL;
             }
             return DeleteRecordByWhere(aTableName, aConnection, null,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD", aWhereClause);
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause);
         }
         public IdLibrary.TriResult DeleteRecordByWhere(String aTableName, 
             SqlConnection aConnection, SqlTransaction aTrans, String aWhereClause)
@@ -635,7 +635,7 @@ namespace LantaRex
                 return IdLibrary.TriResult.FAIL;
             }
             return DeleteRecordByWhere(aTableName, aConnection, aTrans,
-                @"OfficeDemo", @"OfficeDemoUser", @"YOUR_DB_PASSWORD", aWhereClause);
+                IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause);
         }
         public IdLibrary.TriResult DeleteRecordByWhere(String aTableName, 
             String aDbName, String aUserID, String aPassword, String aWhereClause)

@@ -10,8 +10,10 @@ namespace LantaRex
   public class IdLibrary
   {
     public const string DEFT_DBNAME = "OfficeDemo";
-    public const string DEFT_USERID = "OfficeDemoUser";
-    public const string DEFT_USERPASSWORD = "<DB_PASSWORD>";
+    // The built-in login, which the short overloads of each class use: the settings
+    // LANTAREX_DB_USER and LANTAREX_DB_PASSWORD (environment variables) give it.
+    public static readonly string DEFT_USERID = Environment.GetEnvironmentVariable("LANTAREX_DB_USER") ?? "OfficeDemoUser";
+    public static readonly string DEFT_USERPASSWORD = Environment.GetEnvironmentVariable("LANTAREX_DB_PASSWORD") ?? "<DB_PASSWORD>";
 
     public static string CLASS_NAME = typeof(IdLibrary).ToString();
 

@@ -372,9 +372,9 @@ namespace LantaRex
 			return CreateTable(aTableName,
 				null,
 				null,
-				"OfficeDemo",
-				"OfficeDemoUser",
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID,
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		static public TriResult CreateTable
@@ -390,9 +390,9 @@ namespace LantaRex
 			return CreateTable(aTableName,
 				aConnection,
 				null,
-				"OfficeDemo",
-				"OfficeDemoUser",
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID,
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		static public TriResult CreateTable
@@ -413,9 +413,9 @@ namespace LantaRex
 			return CreateTable(aTableName,
 				aConnection,
 				aTrans,
-				"OfficeDemo",
-				"OfficeDemoUser",
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID,
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		static public TriResult CreateTable
@@ -481,9 +481,9 @@ namespace LantaRex
 			return DropTable(aTableName,
 				null, 
 				null, 
-				"OfficeDemo",
-				"OfficeDemoUser", 
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID, 
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		public static TriResult DropTable
@@ -499,9 +499,9 @@ namespace LantaRex
 			return DropTable(aTableName,
 				aConnection, 
 				null, 
-				"OfficeDemo",
-				"OfficeDemoUser", 
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID, 
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		public static TriResult DropTable
@@ -522,9 +522,9 @@ namespace LantaRex
 			return DropTable(aTableName,
 				aConnection, 
 				aTrans, 
-				"OfficeDemo",
-				"OfficeDemoUser", 
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID, 
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		public static TriResult DropTable
@@ -584,9 +584,9 @@ namespace LantaRex
 			return InsertRecord(aTableName,
 				null, 
 				null,
-				"OfficeDemo",
-				"OfficeDemoUser", 
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID, 
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		public
@@ -603,9 +603,9 @@ namespace LantaRex
 			return InsertRecord(aTableName,
 				aConnection, 
 				null,
-				"OfficeDemo",
-				"OfficeDemoUser", 
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID, 
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		public
@@ -627,9 +627,9 @@ namespace LantaRex
 			return InsertRecord(aTableName,
 				aConnection, 
 				aTrans,
-				"OfficeDemo",
-				"OfficeDemoUser", 
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID, 
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		public
@@ -708,9 +708,9 @@ namespace LantaRex
 			return UpdateRecordByLowerId(aTableName,
 				null, 
 				null,
-				"OfficeDemo",
-				"OfficeDemoUser", 
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID, 
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		public
@@ -727,9 +727,9 @@ namespace LantaRex
 			return UpdateRecordByLowerId(aTableName,
 				aConnection, 
 				null,
-				"OfficeDemo",
-				"OfficeDemoUser", 
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID, 
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		public
@@ -751,9 +751,9 @@ namespace LantaRex
 			return UpdateRecordByLowerId(aTableName,
 				aConnection, 
 				aTrans,
-				"OfficeDemo",
-				"OfficeDemoUser", 
-				"officeDemo");
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID, 
+				IdLibrary.DEFT_USERPASSWORD);
 		}
 
 		public
@@ -832,9 +832,9 @@ namespace LantaRex
 			return DeleteRecordByWhere(aTableName,
 				null,
 				null,
-				"OfficeDemo",
-				"OfficeDemoUser",
-				"officeDemo",
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID,
+				IdLibrary.DEFT_USERPASSWORD,
 				aWhereClause);
 		}
 
@@ -853,9 +853,9 @@ namespace LantaRex
 			return DeleteRecordByWhere(aTableName,
 				aConnection,
 				null,
-				"OfficeDemo",
-				"OfficeDemoUser",
-				"officeDemo",
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID,
+				IdLibrary.DEFT_USERPASSWORD,
 				aWhereClause);
 		}
 
@@ -879,9 +879,9 @@ namespace LantaRex
 			return DeleteRecordByWhere(aTableName,
 				aConnection,
 				aTrans,
-				"OfficeDemo",
-				"OfficeDemoUser",
-				"officeDemo",
+				IdLibrary.DEFT_DBNAME,
+				IdLibrary.DEFT_USERID,
+				IdLibrary.DEFT_USERPASSWORD,
 				aWhereClause);
 		}
 

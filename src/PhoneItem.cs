@@ -538,7 +538,7 @@ public class PhoneItem
 	{
 		return CreateTable(aTableName,
 			null, null,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -557,7 +557,7 @@ public class PhoneItem
 		}
 
 		return CreateTable(aTableName, aConnection, null,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -583,7 +583,7 @@ public class PhoneItem
 		}
 
 		return CreateTable(aTableName, aConnection, aTrans,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -657,7 +657,7 @@ public class PhoneItem
 	{
 		return DropTable(aTableName,
 			null, null,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -677,7 +677,7 @@ public class PhoneItem
 		}
 
 		return DropTable(aTableName, aConnection, null,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -703,7 +703,7 @@ public class PhoneItem
 		}
 
 		return DropTable(aTableName, aConnection, aTrans,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -773,7 +773,7 @@ public class PhoneItem
 	{
 		return InsertRecord(aTableName,
 			null, null,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -796,7 +796,7 @@ public class PhoneItem
 		}
 
 		return InsertRecord(aTableName, aConnection, null,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -825,7 +825,7 @@ public class PhoneItem
 		}
 
 		return InsertRecord(aTableName, aConnection, aTrans,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -904,7 +904,7 @@ public class PhoneItem
 	{
 
 		return UpdateRecordByLowerId(aTableName, null, null,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -925,7 +925,7 @@ public class PhoneItem
 		}
 
 		return UpdateRecordByLowerId(aTableName, aConnection, null,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -952,7 +952,7 @@ public class PhoneItem
 		}
 
 		return UpdateRecordByLowerId(aTableName, aConnection, aTrans,
-			"OfficeDemo", "OfficeDemoUser", "<password>");
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
 	}
 
 	/**
@@ -1028,7 +1028,7 @@ public class PhoneItem
 	{
 
 		return DeleteRecordByWhere(aTableName, null, null,
-			"OfficeDemo", "OfficeDemoUser", "<password>", aWhereClause);
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause);
 	}
 
 	/**
@@ -1049,7 +1049,7 @@ public class PhoneItem
 		}
 
 		return DeleteRecordByWhere(aTableName, aConnection, null,
-			"OfficeDemo", "OfficeDemoUser", "<password>", aWhereClause);
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause);
 	}
 
 	/**
@@ -1076,7 +1076,7 @@ public class PhoneItem
 		}
 
 		return DeleteRecordByWhere(aTableName, aConnection, aTrans,
-			"OfficeDemo", "OfficeDemoUser", "<password>", aWhereClause);
+			IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause);
 
 	}
 

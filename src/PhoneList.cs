@@ -588,7 +588,7 @@ namespace LantaRex
     public static IdLibrary.TriResult CreateTable(String aTableName)
     {
       return CreateTable(aTableName, null, null,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>");
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public static IdLibrary.TriResult CreateTable(String aTableName,
@@ -600,7 +600,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return CreateTable(aTableName, aConnection, null,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>");
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public static IdLibrary.TriResult CreateTable(String aTableName,
@@ -617,7 +617,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return CreateTable(aTableName, aConnection, aTrans,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>");
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public static IdLibrary.TriResult CreateTable(String aTableName, 
@@ -667,7 +667,7 @@ namespace LantaRex
     public static IdLibrary.TriResult DropTable(String aTableName)
     {
       return DropTable(aTableName, null, null,
-         "OfficeDemo", "OfficeDemoUser", "<db-password>");
+         IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public static IdLibrary.TriResult DropTable(String aTableName,
@@ -679,7 +679,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return DropTable(aTableName, aConnection, null,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>");
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public static IdLibrary.TriResult DropTable(String aTableName,
@@ -696,7 +696,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return DropTable(aTableName, aConnection, aTrans,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>");
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public static IdLibrary.TriResult DropTable(String aTableName, 
@@ -745,7 +745,7 @@ namespace LantaRex
     public IdLibrary.TriResult InsertRecord(String aTableName)
     {
       return InsertRecord(aTableName, null, null,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>");
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public IdLibrary.TriResult InsertRecord(String aTableName,
@@ -757,7 +757,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return InsertRecord(aTableName, aConnection, null,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>");
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public IdLibrary.TriResult InsertRecord(String aTableName,
@@ -774,7 +774,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return InsertRecord(aTableName, aConnection, aTrans,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>");
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public IdLibrary.TriResult InsertRecord(String aTableName,
@@ -830,7 +830,7 @@ namespace LantaRex
     public IdLibrary.TriResult UpdateRecordByLowerId(String aTableName)
     {
       return UpdateRecordByLowerId(aTableName, null, null,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>");
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public IdLibrary.TriResult UpdateRecordByLowerId(String aTableName,
@@ -842,7 +842,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return UpdateRecordByLowerId(aTableName, aConnection, null,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>");
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public IdLibrary.TriResult UpdateRecordByLowerId(String aTableName,
@@ -859,7 +859,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return UpdateRecordByLowerId(aTableName, aConnection, aTrans,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>");
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD);
     }
 
     public IdLibrary.TriResult UpdateRecordByLowerId(String aTableName,
@@ -917,7 +917,7 @@ namespace LantaRex
     public IdLibrary.TriResult DeleteRecordByLowerId(String aTableName)
     {
       return DeleteRecordByWhere(aTableName, null, null,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>", 
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, 
           "LowerID = '" + SqlQuote(mLowerID) + "'");
     }
 
@@ -930,7 +930,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return DeleteRecordByWhere(aTableName, aConnection, null,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>", 
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, 
           "LowerID = '" + SqlQuote(mLowerID) + "'");
     }
 
@@ -948,7 +948,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return DeleteRecordByWhere(aTableName, aConnection, aTrans,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>", 
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, 
           "LowerID = '" + SqlQuote(mLowerID) + "'");
     }
 
@@ -972,7 +972,7 @@ namespace LantaRex
     public IdLibrary.TriResult DeleteRecordByWhere(String aTableName, String aWhereClause)
     {
       return DeleteRecordByWhere(aTableName, null, null,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>", aWhereClause);
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause);
     }
 
     public IdLibrary.TriResult DeleteRecordByWhere(String aTableName,
@@ -984,7 +984,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return DeleteRecordByWhere(aTableName, aConnection, null,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>", aWhereClause);
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause);
     }
 
     public IdLibrary.TriResult DeleteRecordByWhere(String aTableName,
@@ -1001,7 +1001,7 @@ namespace LantaRex
         return IdLibrary.TriResult.FAIL;
       }
       return DeleteRecordByWhere(aTableName, aConnection, aTrans,
-          "OfficeDemo", "OfficeDemoUser", "<db-password>", aWhereClause);
+          IdLibrary.DEFT_DBNAME, IdLibrary.DEFT_USERID, IdLibrary.DEFT_USERPASSWORD, aWhereClause);
     }
 
     public IdLibrary.TriResult DeleteRecordByWhere(String aTableName,
