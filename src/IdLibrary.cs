@@ -223,7 +223,10 @@ namespace LantaRex
         if (aLevel == LogLevel.Warn && logger.IsWarnEnabled)
             return(true);
 
-        if (aLevel == LogLevel.Error)
+        if (aLevel == LogLevel.Error && logger.IsErrorEnabled)
+            return(true);
+
+        if (aLevel == LogLevel.Fatal && logger.IsFatalEnabled)
             return(true);
 
         return(false);
