@@ -180,9 +180,8 @@ namespace LantaRex
 		{
 			mUpperID = aFrom.mUpperID;
 			mLowerID = aFrom.mLowerID;
-			// Same sharing rule as the all-fields Set: list membership is independent afterwards,
-			// the ComputerItem objects are not.
-			mTheList = new List<ComputerItem>(aFrom.mTheList);
+			// Unlike the all-fields Set, each ComputerItem is copied too, so the copy's items are its own.
+			mTheList = aFrom.mTheList.ConvertAll(item => new ComputerItem(item));
 			mCurIdx = aFrom.mCurIdx;
 			mHeader = aFrom.mHeader;
 		}
@@ -672,8 +671,8 @@ namespace LantaRex
 				// list2
 				// Generate a unique id
 				Guid.NewGuid().ToString();
-				// The copy constructor gives list2 its own List holding the same item object as
-				// list1, so the UpperID change in the loop below also shows in list1's item.
+				// The copy constructor gives list2 its own List and its own copies of list1's
+				// items, so the UpperID change in the loop below leaves list1's item alone.
 				list2 = new ComputerList(list1);
 				// Change the ID since this is no longer a copy of the other one, and it is
 				// all new in our scenario.

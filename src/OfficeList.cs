@@ -63,12 +63,12 @@ namespace LantaRex
 			mHeader = "unused";
 		}
 
-		// Copy constructor: its own List, holding the same item objects
+		// Copy constructor: its own List, holding its own copies of the items
 		public OfficeList(OfficeList aFrom)
 		{
 			mUpperID = aFrom.mUpperID;
 			mLowerID = aFrom.mLowerID;
-			mTheList = new List<OfficeItem>(aFrom.mTheList);
+			mTheList = aFrom.mTheList.ConvertAll(item => new OfficeItem(item));
 			mCurIdx = aFrom.mCurIdx;
 			mHeader = aFrom.mHeader;
 		}

@@ -119,7 +119,7 @@ namespace LantaRex
     {
       mUpperID = aFrom.mUpperID;
       mLowerID = aFrom.mLowerID;
-      mTheList = new List<PhoneItem>(aFrom.mTheList);
+      mTheList = aFrom.mTheList.ConvertAll(item => new PhoneItem(item));
       mCurIdx = aFrom.mCurIdx;
       mHeader = aFrom.mHeader;
     }

@@ -54,7 +54,8 @@ namespace LantaRex.Tests
             var floor = new FloorItem("u6", "l6", offices);
             Assert.Equal(("u6", "l6"), (floor.UpperIDValue, floor.LowerIDValue));
             Assert.NotSame(offices, floor.OfficesValue);
-            Assert.Equal(offices.TheListValue, floor.OfficesValue.TheListValue);
+            Assert.Equal(offices.TheListValue.ConvertAll(o => (o.UpperIDValue, o.LowerIDValue, o.NameValue)),
+                floor.OfficesValue.TheListValue.ConvertAll(o => (o.UpperIDValue, o.LowerIDValue, o.NameValue)));
         }
 
         [Theory, MemberData(nameof(All), MemberType = typeof(Records))]
