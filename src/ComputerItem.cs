@@ -222,9 +222,12 @@ namespace LantaRex
         {
             try
             {
-                StreamWriter sw = new StreamWriter(fileName);
-                sw.Write(ToXML());
-                sw.Close();
+                string xml = ToXML();
+                using (StreamWriter sw = new StreamWriter(fileName))
+                {
+                    sw.Write(xml);
+                    sw.Close();
+                }
             }
             catch (Exception e)
             {

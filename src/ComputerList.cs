@@ -598,11 +598,14 @@ namespace LantaRex
 		{
 			try
 			{
+				string xml = ToXML();
 				// A StreamWriter opened with only a path creates the file or overwrites an
 				// existing one and writes UTF-8 text.
-				StreamWriter streamWriter = new StreamWriter(fileName);
-				streamWriter.Write(ToXML());
-				streamWriter.Close();
+				using (StreamWriter streamWriter = new StreamWriter(fileName))
+				{
+					streamWriter.Write(xml);
+					streamWriter.Close();
+				}
 			}
 			catch (Exception ex)
 			{

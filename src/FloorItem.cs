@@ -152,9 +152,12 @@ namespace LantaRex
         {
             try
             {
-                StreamWriter sw = new StreamWriter(fileName);
-                sw.Write(this.ToXML());
-                sw.Close();
+                string xml = this.ToXML();
+                using (StreamWriter sw = new StreamWriter(fileName))
+                {
+                    sw.Write(xml);
+                    sw.Close();
+                }
             }
             catch (Exception ex)
             {

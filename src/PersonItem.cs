@@ -214,9 +214,11 @@ namespace LantaRex
 			StreamWriter swFile;
 
 			try {
-				swFile = new StreamWriter(fileName);
-				swFile.Write(ToXML());
-				swFile.Close();
+				string xml = ToXML();
+				using (swFile = new StreamWriter(fileName)) {
+					swFile.Write(xml);
+					swFile.Close();
+				}
 			}
 			catch (Exception ex) {
 				logger.Info("WriteFile: Got exception '" + ex + "'");

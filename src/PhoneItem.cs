@@ -341,10 +341,12 @@ public class PhoneItem
 	{
 		try
 		{
-			StreamWriter sw = new StreamWriter(fileName);
 			String xml = ToXML();
-			sw.Write(xml);
-			sw.Close();
+			using (StreamWriter sw = new StreamWriter(fileName))
+			{
+				sw.Write(xml);
+				sw.Close();
+			}
 		}
 		catch (Exception e)
 		{

@@ -392,9 +392,12 @@ namespace LantaRex
     {
       try
       {
-        var sw = new StreamWriter(fileName);
-        sw.Write(this.ToXML());
-        sw.Close();
+        String xml = this.ToXML();
+        using (var sw = new StreamWriter(fileName))
+        {
+          sw.Write(xml);
+          sw.Close();
+        }
       }
       catch (Exception ex)
       {
