@@ -320,9 +320,9 @@ namespace LantaRex
                     return false;
                 }
 
-                bool burl = iv0.ReadFile(testFileName);
+                bool readOk = iv0.ReadFile(testFileName);
 
-                if (!burl)
+                if (!readOk)
                 {
                     logger.Info("Tester: Read " + testFileName + " failed, returning false");
                     return false;
@@ -352,7 +352,7 @@ namespace LantaRex
             logger.Info("BuildSample: aUpperValue='" + aUpperValue + "'");
             ComputerItem aItem;
 
-            string gg = Guid.NewGuid().ToString();
+            string guid1 = Guid.NewGuid().ToString();
             
             string gi1;
             string gi2;
@@ -371,7 +371,7 @@ namespace LantaRex
 
                 aItem = new ComputerItem(gi1, gi2, ir, ic, os);
                 aItem.UpperIDValue = aUpperValue;
-                aItem.LowerIDValue = gg;
+                aItem.LowerIDValue = guid1;
                 return (aItem);
             }
             else if (aValue == 2)
@@ -384,7 +384,7 @@ namespace LantaRex
 
                 aItem = new ComputerItem(gi1, gi2, ir, ic, os);
                 aItem.UpperIDValue = aUpperValue;
-                aItem.LowerIDValue = gg;
+                aItem.LowerIDValue = guid1;
                 return (aItem);
             }
             else if (aValue == 3)
@@ -397,7 +397,7 @@ namespace LantaRex
 
                 aItem = new ComputerItem(gi1, gi2, ir, ic, os);
                 aItem.UpperIDValue = aUpperValue;
-                aItem.LowerIDValue = gg;
+                aItem.LowerIDValue = guid1;
                 return (aItem);
             }
             else
@@ -835,8 +835,8 @@ namespace LantaRex
         
             try
             {
-                bool burl = myReader.Read();
-                if (!burl)
+                bool readOk = myReader.Read();
+                if (!readOk)
                 {
                     return(TriResult.NOTFOUND);
                 }

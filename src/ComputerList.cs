@@ -1626,10 +1626,10 @@ namespace LantaRex
 				logger.Trace("SqlSelectSubrecords:1: whereClause='" + whereClause + "'");
 
 				// Read subordinate rows...
-				ComputerItem tmpCfgItem = new ComputerItem();
+				ComputerItem tmpItem = new ComputerItem();
 				// One scratch item is reused for every row; each good row is stored as a new copy
 				// below, so the list never holds the scratch object itself.
-				myReader = tmpCfgItem.SqlOpen("ComputerItem", aConnection, whereClause);
+				myReader = tmpItem.SqlOpen("ComputerItem", aConnection, whereClause);
 				if (myReader == null)
 				{
 					logger.Info("SqlSelectSubrecords: SqlOpen(ComputerItem) failed");
@@ -1639,7 +1639,7 @@ namespace LantaRex
 				while (true)
 				{
 					// Read name-value pairs
-					rslt = tmpCfgItem.SqlRead(myReader);
+					rslt = tmpItem.SqlRead(myReader);
 					if (rslt == IdLibrary.TriResult.FAIL)
 					{
 						// Error entries must be logged by the routine we called, and the causes
@@ -1671,7 +1671,7 @@ namespace LantaRex
 					} // end of last read says NOTFOUND
 
 					// We should have read a good record, add a copy to the list
-					mTheList.Add(new ComputerItem(tmpCfgItem));
+					mTheList.Add(new ComputerItem(tmpItem));
 					rslt = IdLibrary.TriResult.SUCCESS;
 				} // end while sub records need to be read
 

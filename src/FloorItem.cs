@@ -415,11 +415,11 @@ namespace LantaRex
             try
             {
                 IdLibrary.TriResult trires;
-                String createCmd;
+                String dropCmd;
                 String cmdStart;
                 cmdStart = "DROP TABLE dbo." + aTableName;
-                createCmd = cmdStart;
-                trires = IdLibrary.RunSqlNonQuery(createCmd, aConnection, aTrans,
+                dropCmd = cmdStart;
+                trires = IdLibrary.RunSqlNonQuery(dropCmd, aConnection, aTrans,
                     aDbName, aUserID, aPassword);
                 logger.Trace("DropTable: RunSql returned " + trires);
                 if (trires == IdLibrary.TriResult.FAIL) { return trires; }

@@ -229,13 +229,13 @@ namespace LantaRex
 
 		public bool ReadFile(string fileName)
 		{
-			StreamReader swFile;
+			StreamReader srFile;
 			string allText;
 			PersonItem fiCopy;
 			try {
-				swFile = new StreamReader(fileName);
-				allText = swFile.ReadToEnd();
-				swFile.Close();
+				srFile = new StreamReader(fileName);
+				allText = srFile.ReadToEnd();
+				srFile.Close();
 				fiCopy = FromXML(allText);
 				Set(fiCopy);
 			}
@@ -447,8 +447,8 @@ namespace LantaRex
 		)
 		{
 			try {
-				TriResult cnt;
-				string SqlCommand;
+				TriResult status;
+				string sqlCommand;
 				string SqlStart = "CREATE TABLE "+ aTableName +"(";
 				string SqlMiddle = 
 						"UpperID UNIQUEIDENTIFIER DEFAULT NEWID(), " +
@@ -456,18 +456,18 @@ namespace LantaRex
 						"Name varchar(255), " +
 						"EmployeeID varchar(255)";
 				string SqlEnd = ")";
-				SqlCommand = SqlStart + SqlMiddle + SqlEnd;
-				cnt = IdLibrary.RunSqlNonQuery(SqlCommand, 
+				sqlCommand = SqlStart + SqlMiddle + SqlEnd;
+				status = IdLibrary.RunSqlNonQuery(sqlCommand, 
 					aConnection,
 					aTrans,
 					aDbName,
 					aUserID, 
 					aPassword);
-				logger.Trace("CreateTable: RunSql returned " + cnt.ToString());
-				if (cnt == TriResult.FAIL) {
-					return cnt;
+				logger.Trace("CreateTable: RunSql returned " + status.ToString());
+				if (status == TriResult.FAIL) {
+					return status;
 				}
-				return cnt;
+				return status;
 			}
 			catch (Exception ex) {
 				logger.Error("CreateTable: Got ex: " + ex.ToString());
@@ -556,20 +556,20 @@ namespace LantaRex
 		)
 		{
 			try {
-				TriResult cnt;
-				string SqlCommand;
-				SqlCommand = "DROP TABLE dbo." + aTableName;
-				cnt = IdLibrary.RunSqlNonQuery(SqlCommand, 
+				TriResult status;
+				string sqlCommand;
+				sqlCommand = "DROP TABLE dbo." + aTableName;
+				status = IdLibrary.RunSqlNonQuery(sqlCommand, 
 					aConnection,
 					aTrans,
 					aDbName,
 					aUserID, 
 					aPassword);
-				logger.Trace("DropTable: RunSql returned " + cnt.ToString());
-				if (cnt == TriResult.FAIL) {
-					return cnt;
+				logger.Trace("DropTable: RunSql returned " + status.ToString());
+				if (status == TriResult.FAIL) {
+					return status;
 				}
-				return cnt;
+				return status;
 			}
 			catch (Exception ex) {
 				logger.Error("DropTable: Got ex: " + ex.ToString());
@@ -663,8 +663,8 @@ namespace LantaRex
 		)
 		{
 			try {
-				TriResult cnt;
-				string SqlCommand;
+				TriResult status;
+				string sqlCommand;
 				string SqlCols;
 				string SqlValues;
 				string SqlColsWord = "INSERT INTO "+aTableName+" (";
@@ -680,19 +680,19 @@ namespace LantaRex
 					"'" + EscapeSql(mName) + "', " +
 					"'" + EscapeSql(mEmployeeID) + "'";
 
-				SqlCommand = SqlStart + SqlCols + SqlMiddle + SqlValues + SqlEnd;
-				cnt = IdLibrary.RunSqlNonQuery(SqlCommand, 
+				sqlCommand = SqlStart + SqlCols + SqlMiddle + SqlValues + SqlEnd;
+				status = IdLibrary.RunSqlNonQuery(sqlCommand, 
 					aConnection,
 					aTrans,
 					aDbName,
 					aUserID, 
 					aPassword);
-				logger.Info("InsertRecord:2: RunSqlNonQuery returned " + cnt.ToString());
-				if (cnt == TriResult.FAIL) {
+				logger.Info("InsertRecord:2: RunSqlNonQuery returned " + status.ToString());
+				if (status == TriResult.FAIL) {
 					logger.Error("InsertRecord: SQL INSERT command failed");
 					return TriResult.FAIL;
 				}
-				return cnt;
+				return status;
 
 			}
 			catch (Exception ex) {
@@ -787,8 +787,8 @@ namespace LantaRex
 		)
 		{
 			try {
-				TriResult cnt;
-				string SqlCommand;
+				TriResult status;
+				string sqlCommand;
 				string SqlStart;
 				string SqlMiddle;
 				string SqlMiddle1;
@@ -804,19 +804,19 @@ namespace LantaRex
 					" WHERE LowerID =" + "'" + EscapeSql(mLowerID) + "'";
 				SqlEnd = ";";
 				SqlMiddle = SqlMiddle1 + SqlMiddle2;
-				SqlCommand = SqlStart + SqlMiddle + SqlEnd;
-				cnt = IdLibrary.RunSqlNonQuery(SqlCommand, 
+				sqlCommand = SqlStart + SqlMiddle + SqlEnd;
+				status = IdLibrary.RunSqlNonQuery(sqlCommand, 
 					aConnection,
 					aTrans,
 					aDbName,
 					aUserID, 
 					aPassword);
-				logger.Trace("UpdateRecordByLowerId: RunSqlNonQuery returned " + cnt.ToString());
-				if (cnt == TriResult.FAIL) {
+				logger.Trace("UpdateRecordByLowerId: RunSqlNonQuery returned " + status.ToString());
+				if (status == TriResult.FAIL) {
 					logger.Error("UpdateRecordByLowerId: SQL UPDATE command failed");
 					return TriResult.FAIL;
 				}
-				return cnt;
+				return status;
 			}
 			catch (Exception ex) {
 				logger.Error("UpdateRecordByLowerId: Got ex: " + ex.ToString());
@@ -920,13 +920,13 @@ namespace LantaRex
 		{
 			try {
 				TriResult status;
-				string SqlCommand;
+				string sqlCommand;
 				string SqlStart = "DELETE FROM "+aTableName+" WHERE ";
 				string SqlMiddle = aWhereClause;
 				string SqlEnd = ";";
 
-				SqlCommand = SqlStart + SqlMiddle + SqlEnd ;
-				status = IdLibrary.RunSqlNonQuery(SqlCommand, 
+				sqlCommand = SqlStart + SqlMiddle + SqlEnd ;
+				status = IdLibrary.RunSqlNonQuery(sqlCommand, 
 					aConnection,
 					aTrans,
 					aDbName,
@@ -1025,7 +1025,7 @@ namespace LantaRex
 			SqlDataReader myReader = null;
 
 			try {
-				string SqlCommand;
+				string sqlCommand;
 				string SqlStart;
 				string SqlMidCols;
 				string SqlMid;
@@ -1035,11 +1035,11 @@ namespace LantaRex
 				SqlMidCols = "UpperID, LowerID, Name, EmployeeID";
 				SqlMid = " FROM "+aTableName+" WHERE "+aWhereClause+";";
 
-				SqlCommand = SqlStart+SqlMidCols+SqlMid;
-				logger.Trace("SqlOpen: command=["+SqlCommand+"]");
+				sqlCommand = SqlStart+SqlMidCols+SqlMid;
+				logger.Trace("SqlOpen: command=["+sqlCommand+"]");
 
-				var cnt = new SqlCommand(SqlCommand, aConnection);
-				myReader = cnt.ExecuteReader();
+				var selectCommand = new SqlCommand(sqlCommand, aConnection);
+				myReader = selectCommand.ExecuteReader();
 				return myReader;
 
 			}

@@ -640,10 +640,10 @@ namespace LantaRex
       try
       {
         IdLibrary.TriResult rslt;
-        String blah1 = "CREATE TABLE " + aTableName + "(";
+        String cmdStart = "CREATE TABLE " + aTableName + "(";
         String cols = "UpperID UNIQUEIDENTIFIER DEFAULT NEWID(), LowerID UNIQUEIDENTIFIER DEFAULT NEWID(), CurIdx int, Header varchar(255)";
-        String blah2 = ")";
-        String cmd = blah1 + cols + blah2;
+        String cmdEnd = ")";
+        String cmd = cmdStart + cols + cmdEnd;
         rslt = IdLibrary.RunSqlNonQuery(cmd, aConnection, aTrans,
             aDbName, aUserID, aPassword);
         logger.Trace("CreateTable: RunSql returned " + rslt);
@@ -795,13 +795,13 @@ namespace LantaRex
       try
       {
         IdLibrary.TriResult rslt;
-        String blah1 = "INSERT INTO " + aTableName + " (";
+        String cmdStart = "INSERT INTO " + aTableName + " (";
         String cols = "UpperID, LowerID, CurIdx, Header";
-        String blah2 = ") Values (";
+        String cmdBeforeValues = ") Values (";
         String vals = "'" + SqlQuote(mUpperID) + "', '" + SqlQuote(mLowerID) + "', " + mCurIdx + ", '" + SqlQuote(mHeader) + "'";
-        String blah3 = ");";
+        String cmdEnd = ");";
 
-        String cmd = blah1 + cols + blah2 + vals + blah3;
+        String cmd = cmdStart + cols + cmdBeforeValues + vals + cmdEnd;
 
         rslt = IdLibrary.RunSqlNonQuery(cmd, aConnection, aTrans, aDbName, aUserID, aPassword);
         logger.Info("InsertRecord:2: RunSqlNonQuery returned " + rslt);
@@ -880,15 +880,15 @@ namespace LantaRex
       try
       {
         IdLibrary.TriResult rslt;
-        String blah1 = "UPDATE " + aTableName + " SET ";
+        String cmdStart = "UPDATE " + aTableName + " SET ";
         String vals = 
            "UpperID = '" + SqlQuote(mUpperID) + "', LowerID = '" + SqlQuote(mLowerID) +
            "', CurIdx = " + mCurIdx + ", Header = '" + SqlQuote(mHeader) + "'";
-        String blah2 = " WHERE LowerID =";
+        String cmdWhere = " WHERE LowerID =";
         String whereClause = "'" + SqlQuote(mLowerID) + "'";
-        String blah3 = ";";
+        String cmdEnd = ";";
 
-        String cmd = blah1 + vals + blah2 + whereClause + blah3;
+        String cmd = cmdStart + vals + cmdWhere + whereClause + cmdEnd;
 
         rslt = IdLibrary.RunSqlNonQuery(cmd, aConnection, aTrans, aDbName, aUserID, aPassword);
         logger.Info("UpdateRecordByLowerId:2: RunSqlNonQuery returned " + rslt);
@@ -1035,11 +1035,11 @@ namespace LantaRex
           }
         }
 
-        String blah1 = "DELETE FROM " + aTableName + " WHERE ";
+        String cmdStart = "DELETE FROM " + aTableName + " WHERE ";
         String whereClause = aWhereClause;
-        String blah3 = ";";
+        String cmdEnd = ";";
 
-        String cmd = blah1 + whereClause + blah3;
+        String cmd = cmdStart + whereClause + cmdEnd;
 
         rslt = IdLibrary.RunSqlNonQuery(cmd, aConnection, aTrans, 
            aDbName, aUserID, aPassword);
@@ -1069,12 +1069,12 @@ namespace LantaRex
       SqlDataReader myReader = null;
       try
       {
-        String blah1 = "SELECT ";
+        String cmdStart = "SELECT ";
 
         String cols = "UpperID, LowerID, CurIdx, Header";
-        String blah2 = " FROM " + aTableName + " WHERE " + aWhereClause + ";";
+        String cmdFrom = " FROM " + aTableName + " WHERE " + aWhereClause + ";";
 
-        String cmd = blah1 + cols + blah2;
+        String cmd = cmdStart + cols + cmdFrom;
 
         logger.Trace("SqlOpen: command=[" + cmd + "]");
 
