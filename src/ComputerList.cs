@@ -659,7 +659,6 @@ namespace LantaRex
 			try
 			{
 				logger.Info("");
-				Guid.NewGuid().ToString();
 
 				// list1
 				list1 = new ComputerList("5babfdf8-f0a4-4a1c-8d61-c989fee4a223", "1f46a85f-b389-4760-8a38-a9d838186a58", new List<ComputerItem>(), 2, "bbb");
@@ -672,8 +671,6 @@ namespace LantaRex
 				logger.Info("Tester:2: 1 item list string=[" + list1.ToString() + "]");
 
 				// list2
-				// Generate a unique id
-				Guid.NewGuid().ToString();
 				// The copy constructor gives list2 its own List and its own copies of list1's
 				// items, so the UpperID change in the loop below leaves list1's item alone.
 				list2 = new ComputerList(list1);
@@ -1037,11 +1034,10 @@ namespace LantaRex
 				string tmpCommand = "DROP TABLE dbo." + aTableName;
 
 				// Build the tableName DROP command and execute it
-				string tmpQuery = tmpCommand;
 				// The statement is DROP TABLE dbo. followed by the name; when this step reports
 				// FAIL, for instance because the table does not exist, the method returns before
 				// the ComputerItem table is dropped.
-				IdLibrary.TriResult tmpRslt = IdLibrary.RunSqlNonQuery(tmpQuery, aConnection, aTrans, aDbName, aUserID, aPassword);
+				IdLibrary.TriResult tmpRslt = IdLibrary.RunSqlNonQuery(tmpCommand, aConnection, aTrans, aDbName, aUserID, aPassword);
 				logger.Trace("DropTable: RunSql returned " + tmpRslt.ToString());
 				if (tmpRslt == IdLibrary.TriResult.FAIL)
 				{

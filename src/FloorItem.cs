@@ -189,9 +189,7 @@ namespace LantaRex
             bool bRes;
             logger.Info("");
             logger.Info("Tester:1:");
-            Guid newId;
-            newId = Guid.NewGuid();
-            String aGuid = newId.ToString();
+            String aGuid = Guid.NewGuid().ToString();
 
             FloorItem ti1, ti2, ti3;
             try
@@ -249,9 +247,7 @@ namespace LantaRex
         public static FloorItem BuildSample(String aUpperValue, int aValue)
         {
             logger.Info("BuildSample: aUpperValue='" + aUpperValue + "'");
-            Guid newId;
-            newId = Guid.NewGuid();
-            String aGuid = newId.ToString();
+            String aGuid = Guid.NewGuid().ToString();
 
             FloorItem fi;
             if (aValue == 1)
@@ -416,9 +412,7 @@ namespace LantaRex
             {
                 IdLibrary.TriResult trires;
                 String dropCmd;
-                String cmdStart;
-                cmdStart = "DROP TABLE dbo." + aTableName;
-                dropCmd = cmdStart;
+                dropCmd = "DROP TABLE dbo." + aTableName;
                 trires = IdLibrary.RunSqlNonQuery(dropCmd, aConnection, aTrans,
                     aDbName, aUserID, aPassword);
                 logger.Trace("DropTable: RunSql returned " + trires);
@@ -828,9 +822,7 @@ namespace LantaRex
 
             logger.Info("");
             logger.Info("TestDatabase:1:");
-            Guid newId;
-            newId = Guid.NewGuid();
-            String aGuid = newId.ToString();
+            String aGuid = Guid.NewGuid().ToString();
 
             FloorItem ti1, ti2;
             try

@@ -667,10 +667,8 @@ namespace LantaRex
 				string sqlCommand;
 				string SqlCols;
 				string SqlValues;
-				string SqlColsWord = "INSERT INTO "+aTableName+" (";
-				string SqlValuesWord = ") Values (";
-				string SqlStart = SqlColsWord;
-				string SqlMiddle = SqlValuesWord;
+				string SqlStart = "INSERT INTO "+aTableName+" (";
+				string SqlMiddle = ") Values (";
 				string SqlEnd = ");";
 
 				SqlCols = "UpperID, LowerID, Name, EmployeeID";
@@ -1029,7 +1027,6 @@ namespace LantaRex
 				string SqlStart;
 				string SqlMidCols;
 				string SqlMid;
-				string SqlEnd;
 
 				SqlStart = "SELECT ";
 				SqlMidCols = "UpperID, LowerID, Name, EmployeeID";

@@ -431,7 +431,6 @@ namespace LantaRex
     public static bool Tester()
     {
       String testName = "testPhone.xml";
-      System.Guid gid;  // Just for test
 
       PhoneItem item1;
       PhoneItem item2;
@@ -442,7 +441,6 @@ namespace LantaRex
       try
       {
         logger.Info("");
-        gid = Guid.NewGuid();
 
         list1 = new PhoneList(
             "2756fe79-fef1-415b-9ea5-8db25842069d",
@@ -454,7 +452,6 @@ namespace LantaRex
         list1.AddItem(item1);
         logger.Info("Tester:2: 1 item list string=[" + list1.ToString() + "]");
 
-        gid = Guid.NewGuid();
         list2 = new PhoneList(list1);
         list2.LowerIDValue = Guid.NewGuid().ToString();
         phoneID = list2.LowerIDValue;
@@ -1036,10 +1033,9 @@ namespace LantaRex
         }
 
         String cmdStart = "DELETE FROM " + aTableName + " WHERE ";
-        String whereClause = aWhereClause;
         String cmdEnd = ";";
 
-        String cmd = cmdStart + whereClause + cmdEnd;
+        String cmd = cmdStart + aWhereClause + cmdEnd;
 
         rslt = IdLibrary.RunSqlNonQuery(cmd, aConnection, aTrans, 
            aDbName, aUserID, aPassword);
