@@ -43,9 +43,9 @@ namespace LantaRex
 		/// </summary>
 		private string mLowerID;
 		/// <summary>
-		/// Set and the constructors always give this object its own List instance, but the items
-		/// inside are the same objects as the source's, since List's collection constructor copies
-		/// references only.
+		/// Set and the constructors always give this object its own List instance. The all-fields
+		/// Set keeps the caller's item objects, since List's collection constructor copies
+		/// references only; Set(ComputerList) copies each item.
 		/// </summary>
 		private List<ComputerItem> mTheList;
 		/// <summary>
@@ -1035,8 +1035,8 @@ namespace LantaRex
 
 				// Build the tableName DROP command and execute it
 				// The statement is DROP TABLE dbo. followed by the name; when this step reports
-				// FAIL, for instance because the table does not exist, the method returns before
-				// the ComputerItem table is dropped.
+				// FAIL the method returns before the ComputerItem table is dropped, while a missing
+				// table gives NOTFOUND and the ComputerItem table is still dropped.
 				IdLibrary.TriResult tmpRslt = IdLibrary.RunSqlNonQuery(tmpCommand, aConnection, aTrans, aDbName, aUserID, aPassword);
 				logger.Trace("DropTable: RunSql returned " + tmpRslt.ToString());
 				if (tmpRslt == IdLibrary.TriResult.FAIL)

@@ -534,7 +534,7 @@ public class PhoneItem
      *
 	 * For INTERNAL USE ONLY.
 	 *
-	 * @return SUCCESS, NONUNIQUE, or FAIL
+	 * @return SUCCESS, NOTFOUND, or FAIL
 	 */
 	public static TriResult CreateTable(String aTableName)
 	{
@@ -548,7 +548,7 @@ public class PhoneItem
      *
 	 * For INTERNAL USE ONLY.
 	 *
-	 * @return SUCCESS, NONUNIQUE, or FAIL
+	 * @return SUCCESS, NOTFOUND, or FAIL
 	 */
 	public static TriResult CreateTable(String aTableName, SqlConnection aConnection)
 	{
@@ -567,7 +567,7 @@ public class PhoneItem
      *
 	 * For INTERNAL USE ONLY.
 	 *
-	 * @return SUCCESS, NONUNIQUE, or FAIL
+	 * @return SUCCESS, NOTFOUND, or FAIL
 	 */
 	public static TriResult CreateTable(String aTableName,
 		SqlConnection aConnection, SqlTransaction aTrans)
@@ -596,7 +596,7 @@ public class PhoneItem
 	 * @param aDbName the Catalog (database name) to pass, maybe null
 	 * @param aUserID the UserName to pass to the Connection, maybe null
 	 * @param aPassword the Password to use, maybe null
-	 * @return SUCCESS, NONUNIQUE, or FAIL
+	 * @return SUCCESS, NOTFOUND, or FAIL
 	 */
 	public static TriResult CreateTable(String aTableName,
 		String aDbName, String aUserID, String aPassword)
@@ -613,7 +613,7 @@ public class PhoneItem
      *
 	 * For INTERNAL USE ONLY.
 	 *
-	 * @return SUCCESS, NONUNIQUE, or FAIL
+	 * @return SUCCESS, NOTFOUND, or FAIL
 	 */
 	public static TriResult CreateTable(String aTableName,
 		SqlConnection aConnection, SqlTransaction aTrans,
