@@ -191,7 +191,7 @@ namespace LantaRex
 
         public ComputerItem FromXML(string xml)
         {
-            ComputerItem aObj = null;
+            ComputerItem obj = null;
 
             if (xml != null && xml.Length > 0)
             {
@@ -205,7 +205,7 @@ namespace LantaRex
                     settings.DtdProcessing = DtdProcessing.Prohibit;
                     settings.XmlResolver = null;
 
-                    aObj = (ComputerItem)ser.Deserialize(XmlReader.Create(sr, settings));
+                    obj = (ComputerItem)ser.Deserialize(XmlReader.Create(sr, settings));
                 }
                 catch (Exception e)
                 {
@@ -213,7 +213,7 @@ namespace LantaRex
                     throw new Exception("FromXML", e);
                 }
             }
-            return aObj;
+            return obj;
         }
 
         ////////////////////////////////////////////////////////////////////////
@@ -244,8 +244,8 @@ namespace LantaRex
                 StreamReader sr = new StreamReader(fileName);
                 string xml = sr.ReadToEnd();
                 sr.Close();
-                ComputerItem aComputerItem = FromXML(xml);
-                Set(aComputerItem);
+                ComputerItem item = FromXML(xml);
+                Set(item);
             }
             catch (Exception e)
             {
@@ -350,7 +350,7 @@ namespace LantaRex
         public static ComputerItem BuildSample(string aUpperValue, int aValue)
         {
             logger.Info("BuildSample: aUpperValue='" + aUpperValue + "'");
-            ComputerItem aItem;
+            ComputerItem item;
 
             string guid1 = Guid.NewGuid().ToString();
             
@@ -369,10 +369,10 @@ namespace LantaRex
             	ic = 1;
                 os="aaa";
 
-                aItem = new ComputerItem(gi1, gi2, ir, ic, os);
-                aItem.UpperIDValue = aUpperValue;
-                aItem.LowerIDValue = guid1;
-                return (aItem);
+                item = new ComputerItem(gi1, gi2, ir, ic, os);
+                item.UpperIDValue = aUpperValue;
+                item.LowerIDValue = guid1;
+                return (item);
             }
             else if (aValue == 2)
             {
@@ -382,10 +382,10 @@ namespace LantaRex
             	ic = 2;
                 os="bbb";
 
-                aItem = new ComputerItem(gi1, gi2, ir, ic, os);
-                aItem.UpperIDValue = aUpperValue;
-                aItem.LowerIDValue = guid1;
-                return (aItem);
+                item = new ComputerItem(gi1, gi2, ir, ic, os);
+                item.UpperIDValue = aUpperValue;
+                item.LowerIDValue = guid1;
+                return (item);
             }
             else if (aValue == 3)
             {
@@ -395,15 +395,15 @@ namespace LantaRex
             	ic = 3;
                 os="ccc";
 
-                aItem = new ComputerItem(gi1, gi2, ir, ic, os);
-                aItem.UpperIDValue = aUpperValue;
-                aItem.LowerIDValue = guid1;
-                return (aItem);
+                item = new ComputerItem(gi1, gi2, ir, ic, os);
+                item.UpperIDValue = aUpperValue;
+                item.LowerIDValue = guid1;
+                return (item);
             }
             else
             {
-                aItem = new ComputerItem("00000000-0000-0000-0000-000000000000", "00000000-0000-0000-0000-000000000000", -1, -1, "unused");
-                return (aItem);
+                item = new ComputerItem("00000000-0000-0000-0000-000000000000", "00000000-0000-0000-0000-000000000000", -1, -1, "unused");
+                return (item);
             }
         }
 
@@ -831,7 +831,7 @@ namespace LantaRex
 
         public TriResult SqlRead(SqlDataReader myReader)
         {
-            TriResult aTr = TriResult.SUCCESS;
+            TriResult result = TriResult.SUCCESS;
         
             try
             {
@@ -847,7 +847,7 @@ namespace LantaRex
                 mCpu = myReader.GetInt32(3);
                 mOsVersion = myReader.GetString(4);
               
-                return (aTr);
+                return (result);
             }
             catch (Exception e)
             {
@@ -877,13 +877,13 @@ namespace LantaRex
                     return (TriResult.FAIL);
                 }
 
-                TriResult aTr = this.SqlRead(myReader);
+                TriResult result = this.SqlRead(myReader);
                 if (myReader != null && !myReader.IsClosed)
                     myReader.Close();
                     
-                if (aTr != TriResult.SUCCESS)
+                if (result != TriResult.SUCCESS)
                 {
-                    return (aTr);
+                    return (result);
                 }
                 
 				return (SqlSelectSubrecords(aConnection));             
@@ -904,9 +904,9 @@ namespace LantaRex
  
             try
             {
-            	TriResult aTr = TriResult.SUCCESS;
+            	TriResult result = TriResult.SUCCESS;
             
-                return (aTr);
+                return (result);
             }
             catch (Exception e)
             {

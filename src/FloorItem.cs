@@ -189,13 +189,13 @@ namespace LantaRex
             bool bRes;
             logger.Info("");
             logger.Info("Tester:1:");
-            String aGuid = Guid.NewGuid().ToString();
+            String guid1 = Guid.NewGuid().ToString();
 
             FloorItem ti1, ti2, ti3;
             try
             {
                 ti1 = new FloorItem();
-                ti2 = BuildSample(aGuid, 1);
+                ti2 = BuildSample(guid1, 1);
                 ti3 = new FloorItem(ti2);
                 ti3.UpperIDValue = @"42dccec8-6fcd-4d2b-ad48-e94bad851494";
             }
@@ -247,35 +247,35 @@ namespace LantaRex
         public static FloorItem BuildSample(String aUpperValue, int aValue)
         {
             logger.Info("BuildSample: aUpperValue='" + aUpperValue + "'");
-            String aGuid = Guid.NewGuid().ToString();
+            String guid1 = Guid.NewGuid().ToString();
 
             FloorItem fi;
             if (aValue == 1)
             {
                 String id3 = @"b00b6748-74e5-4503-905a-f862089f7ab8";
                 String id4 = @"595f75c3-39ee-43d3-8a95-5e301e2baf13";
-                OfficeList ti = new OfficeList(OfficeList.BuildSample(aGuid, aValue));
+                OfficeList ti = new OfficeList(OfficeList.BuildSample(guid1, aValue));
                 fi = new FloorItem(id3, id4, ti);
                 fi.UpperIDValue = aUpperValue;
-                fi.LowerIDValue = aGuid;
+                fi.LowerIDValue = guid1;
             }
             else if (aValue == 2)
             {
                 String id3 = @"4ad64b6d-78e7-4414-9002-b383f398dba1";
                 String id4 = @"21dc3930-b068-4b89-bb2e-cdd0e2d096fb";
-                OfficeList ti = new OfficeList(OfficeList.BuildSample(aGuid, aValue));
+                OfficeList ti = new OfficeList(OfficeList.BuildSample(guid1, aValue));
                 fi = new FloorItem(id3, id4, ti);
                 fi.UpperIDValue = aUpperValue;
-                fi.LowerIDValue = aGuid;
+                fi.LowerIDValue = guid1;
             }
             else if (aValue == 3)
             {
                 String id3 = @"05c5dbbc-12f3-4bce-b710-f9528f7989d0";
                 String id4 = @"1415d8f8-29e8-4b99-b821-65e07d83f9e8";
-                OfficeList ti = new OfficeList(OfficeList.BuildSample(aGuid, aValue));
+                OfficeList ti = new OfficeList(OfficeList.BuildSample(guid1, aValue));
                 fi = new FloorItem(id3, id4, ti);
                 fi.UpperIDValue = aUpperValue;
-                fi.LowerIDValue = aGuid;
+                fi.LowerIDValue = guid1;
             }
             else
             {
@@ -822,12 +822,12 @@ namespace LantaRex
 
             logger.Info("");
             logger.Info("TestDatabase:1:");
-            String aGuid = Guid.NewGuid().ToString();
+            String guid1 = Guid.NewGuid().ToString();
 
             FloorItem ti1, ti2;
             try
             {
-                ti1 = BuildSample(aGuid, 1);
+                ti1 = BuildSample(guid1, 1);
                 ti1.Logit(NLog.LogLevel.Info, "", "TestDatabase: Sample record:");
             }
             catch (Exception ex)
