@@ -69,9 +69,9 @@ namespace LantaRex
 
             return(rc_conn);
         }
-        catch (Exception e_0)
+        catch (Exception ex)
         {
-            logger.Error("OpenDbConnection: Got ex: " + e_0);
+            logger.Error("OpenDbConnection: Got ex: " + ex);
             return(null);
         }
     } // OpenDbConnection
@@ -180,18 +180,18 @@ namespace LantaRex
 
             return(TriResult.SUCCESS);
         } 
-        catch (Exception e_0) 
+        catch (Exception ex) 
         {
             TriResult rc;
 
-            if (e_0.Message.Contains("because it does not exist")) 
+            if (ex.Message.Contains("because it does not exist")) 
             {
-                logger.Info("RunSqlNonQuery: Got ex: " + e_0.Message + ", returning NOTFOUND");
+                logger.Info("RunSqlNonQuery: Got ex: " + ex.Message + ", returning NOTFOUND");
                 rc = TriResult.NOTFOUND;
             } 
             else 
             {
-                logger.Error("RunSqlNonQuery: Got ex: " + e_0.Message + ", returning FAIL");
+                logger.Error("RunSqlNonQuery: Got ex: " + ex.Message + ", returning FAIL");
                 rc = TriResult.FAIL;
             }
 
