@@ -98,11 +98,8 @@ namespace LantaRex
 			return true;
 		}
 
-		private SqlParameter[] IdParameters(bool aWithValues)
+		private SqlParameter[] Parameters()
 		{
-			if (!aWithValues) {
-				return new SqlParameter[] { new SqlParameter("@LowerID", mLowerID) };
-			}
 			return new SqlParameter[] {
 				new SqlParameter("@UpperID", mUpperID),
 				new SqlParameter("@LowerID", mLowerID),
@@ -119,14 +116,14 @@ namespace LantaRex
 			string aPassword
 		)
 		{
-			string SqlCommand = "CREATE TABLE " + aTableName + "(" +
+			string sqlCommand = "CREATE TABLE " + aTableName + "(" +
 				"UpperID UNIQUEIDENTIFIER DEFAULT NEWID(), " +
 				"LowerID UNIQUEIDENTIFIER DEFAULT NEWID(), " +
 				"Name varchar(255))";
-			TriResult cnt = IdLibrary.RunSqlNonQuery(SqlCommand,
+			TriResult status = IdLibrary.RunSqlNonQuery(sqlCommand,
 				aConnection, aTrans, aDbName, aUserID, aPassword);
-			logger.Trace("CreateTable: RunSql returned " + cnt.ToString());
-			return cnt;
+			logger.Trace("CreateTable: RunSql returned " + status.ToString());
+			return status;
 		}
 
 		public static TriResult DropTable
@@ -139,10 +136,10 @@ namespace LantaRex
 			string aPassword
 		)
 		{
-			TriResult cnt = IdLibrary.RunSqlNonQuery("DROP TABLE dbo." + aTableName,
+			TriResult status = IdLibrary.RunSqlNonQuery("DROP TABLE dbo." + aTableName,
 				aConnection, aTrans, aDbName, aUserID, aPassword);
-			logger.Trace("DropTable: RunSql returned " + cnt.ToString());
-			return cnt;
+			logger.Trace("DropTable: RunSql returned " + status.ToString());
+			return status;
 		}
 
 		public
@@ -156,12 +153,12 @@ namespace LantaRex
 			string aPassword
 		)
 		{
-			string SqlCommand = "INSERT INTO " + aTableName + " (UpperID, LowerID, Name)" +
+			string sqlCommand = "INSERT INTO " + aTableName + " (UpperID, LowerID, Name)" +
 				" Values (@UpperID, @LowerID, @Name);";
-			TriResult cnt = IdLibrary.RunSqlNonQuery(SqlCommand,
-				aConnection, aTrans, aDbName, aUserID, aPassword, IdParameters(true));
-			logger.Info("InsertRecord:2: RunSqlNonQuery returned " + cnt.ToString());
-			return cnt;
+			TriResult status = IdLibrary.RunSqlNonQuery(sqlCommand,
+				aConnection, aTrans, aDbName, aUserID, aPassword, Parameters());
+			logger.Info("InsertRecord:2: RunSqlNonQuery returned " + status.ToString());
+			return status;
 		}
 
 		public
@@ -175,13 +172,13 @@ namespace LantaRex
 			string aPassword
 		)
 		{
-			string SqlCommand = "UPDATE " + aTableName +
+			string sqlCommand = "UPDATE " + aTableName +
 				" SET UpperID = @UpperID, LowerID = @LowerID, Name = @Name" +
 				" WHERE LowerID = @LowerID;";
-			TriResult cnt = IdLibrary.RunSqlNonQuery(SqlCommand,
-				aConnection, aTrans, aDbName, aUserID, aPassword, IdParameters(true));
-			logger.Trace("UpdateRecordByLowerId: RunSqlNonQuery returned " + cnt.ToString());
-			return cnt;
+			TriResult status = IdLibrary.RunSqlNonQuery(sqlCommand,
+				aConnection, aTrans, aDbName, aUserID, aPassword, Parameters());
+			logger.Trace("UpdateRecordByLowerId: RunSqlNonQuery returned " + status.ToString());
+			return status;
 		}
 
 		public
@@ -197,7 +194,8 @@ namespace LantaRex
 		{
 			TriResult status = IdLibrary.RunSqlNonQuery(
 				"DELETE FROM " + aTableName + " WHERE LowerID = @LowerID;",
-				aConnection, aTrans, aDbName, aUserID, aPassword, IdParameters(false));
+				aConnection, aTrans, aDbName, aUserID, aPassword,
+				new SqlParameter[] { new SqlParameter("@LowerID", mLowerID) });
 			logger.Trace("DeleteRecordByLowerId: RunSql returned " + status.ToString());
 			return status;
 		}
@@ -213,13 +211,13 @@ namespace LantaRex
 		)
 		{
 			try {
-				string SqlCommand = "SELECT UpperID, LowerID, Name FROM " + aTableName +
+				string sqlCommand = "SELECT UpperID, LowerID, Name FROM " + aTableName +
 					" WHERE " + aWhereClause + ";";
-				logger.Trace("SqlOpen: command=["+SqlCommand+"]");
+				logger.Trace("SqlOpen: command=["+sqlCommand+"]");
 
-				var cnt = new SqlCommand(SqlCommand, aConnection);
-				cnt.Parameters.AddRange(aParameters);
-				return cnt.ExecuteReader();
+				var selectCommand = new SqlCommand(sqlCommand, aConnection);
+				selectCommand.Parameters.AddRange(aParameters);
+				return selectCommand.ExecuteReader();
 			}
 			catch (Exception ex) {
 				logger.Error("SqlOpen: Got ex: " + ex.ToString());
