@@ -226,7 +226,6 @@ namespace LantaRex
                 using (StreamWriter sw = new StreamWriter(fileName))
                 {
                     sw.Write(xml);
-                    sw.Close();
                 }
             }
             catch (Exception e)

@@ -604,7 +604,6 @@ namespace LantaRex
 				using (StreamWriter streamWriter = new StreamWriter(fileName))
 				{
 					streamWriter.Write(xml);
-					streamWriter.Close();
 				}
 			}
 			catch (Exception ex)

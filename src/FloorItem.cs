@@ -156,7 +156,6 @@ namespace LantaRex
                 using (StreamWriter sw = new StreamWriter(fileName))
                 {
                     sw.Write(xml);
-                    sw.Close();
                 }
             }
             catch (Exception ex)

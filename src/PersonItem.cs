@@ -217,7 +217,6 @@ namespace LantaRex
 				string xml = ToXML();
 				using (swFile = new StreamWriter(fileName)) {
 					swFile.Write(xml);
-					swFile.Close();
 				}
 			}
 			catch (Exception ex) {

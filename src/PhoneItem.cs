@@ -345,7 +345,6 @@ public class PhoneItem
 			using (StreamWriter sw = new StreamWriter(fileName))
 			{
 				sw.Write(xml);
-				sw.Close();
 			}
 		}
 		catch (Exception e)

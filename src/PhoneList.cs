@@ -396,7 +396,6 @@ namespace LantaRex
         using (var sw = new StreamWriter(fileName))
         {
           sw.Write(xml);
-          sw.Close();
         }
       }
       catch (Exception ex)
